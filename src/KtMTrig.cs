@@ -3117,7 +3117,7 @@ namespace Keysight.KtMTrig
 			}
 		}
 
-		[Simulation(SimulationMode.ConstantValue, Default = "" + 1 + "")]
+		[Simulation(SimulationMode.ConstantValue, Default = "1")]
 		[DriverProperty]
 		int IKtMTrigSystem.SegmentCount
 		{
