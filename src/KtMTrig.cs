@@ -1742,7 +1742,7 @@ namespace Keysight.KtMTrig
 						else
 						{
 							if (driverSetupOption != string.Empty) { driverSetupOption += ", "; }
-							driverSetupOption = item;
+							driverSetupOption += item;
 						}
 					}
 				}
@@ -3128,11 +3128,6 @@ namespace Keysight.KtMTrig
 				{
 					CheckDisposed();
 
-					if (!this.Session.InitOptions.SimulationEnabled)
-					{
-						// On hardware this always returns 1; the simulated branch also yields 1.
-						return Convert.ToInt32(1);
-					}
 					int i32_value = 0;
 					if (this.Session.InitOptions.SimulationEnabled)
 					{

@@ -30,6 +30,30 @@ namespace Keysight.KtMTrig.Tests
 			return new KtMTrig(Chassis, false, false, driverSetup == string.Empty ? string.Empty : "DriverSetup=" + driverSetup);
 		}
 
+		#region Mended slips
+		[Theory]
+		[InlineData(true, 1)]
+		[InlineData(false, 3)]
+		public void SegmentCountIsOneSimulatedAndTheChassisSegmentsOnAChassis(bool simulated, int expected)
+		{
+			using (KtMTrig driver = Open(simulated))
+			{
+				Assert.Equal(expected, driver.System.SegmentCount);
+			}
+		}
+
+		[Fact]
+		public void OptionsAheadOfSimulateAreAllKept()
+		{
+			using (KtMTrig driver = new KtMTrig(Chassis, false, false, "Cache=false, RangeCheck=false, Simulate=true, DriverSetup=Model=M9019A"))
+			{
+				Assert.False(driver.DriverOperation.Cache);
+				Assert.False(driver.DriverOperation.RangeCheck);
+				Assert.True(driver.DriverOperation.Simulate);
+			}
+		}
+		#endregion
+
 		#region Routes between slots
 		[Theory]
 		[InlineData(true)]
