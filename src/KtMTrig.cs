@@ -421,8 +421,6 @@ namespace Keysight.KtMTrig
 		/// <include file='../Odc/Help/odc_doc.xml' path="doc/CloseIO/Method[@name='CloseIO']/*" />
 		override internal void CloseIO()
 		{
-			int result = 0;
-
 			// Nothing in this block runs in simulation, because no native objects were created
 			// then.
 			if(!this.Session.InitOptions.SimulationEnabled)
@@ -439,9 +437,9 @@ namespace Keysight.KtMTrig
 
 						gIsChassisOpen = false;
 					}
-					catch
+					catch (Exception e)
 					{
-						throw new KtMTrigException(this.LookupInstrumentError(result, "CloseIO", false));
+						throw new KtMTrigException(e.Message);
 					}
 				}
 
@@ -540,9 +538,6 @@ namespace Keysight.KtMTrig
 		/// <include file='../Odc/Help/odc_doc.xml' path="doc/ProcessCustomDriverSetupOption2/Method[@name='ProcessCustomDriverSetupOption'][@version='2.9']/*" />
 		override internal void ProcessCustomDriverSetupOption(string name, string value)
 		{
-			// The label is cleared for every custom option processed. A ClientLabel value
-			// therefore survives only if it is the last custom option handled.
-			this.sClientLabel = string.Empty;
 			switch (name)
 			{
 				case "ClientLabel":
@@ -1572,11 +1567,11 @@ namespace Keysight.KtMTrig
 					if (nGStatus != 0)
 					{
 						isErrorOccur = false;
-						for (int i = 0; i < j - 1; i++)
+						for (int i = 0; i < j; i++)
 						{
-							if (pSourceBusSegment != pBusSegment[j])
+							if (pSourceBusSegment != pBusSegment[i])
 							{
-								clearStatus = FuncWrapper.Pxi9Wrapper_ClearRoute(this.pPxi9Dll, m_TmSession, pBusSegment[j], targetTriggerLine);
+								clearStatus = FuncWrapper.Pxi9Wrapper_ClearRoute(this.pPxi9Dll, m_TmSession, pBusSegment[i], targetTriggerLine);
 								if (clearStatus != 0)
 								{
 									isErrorOccur = true;
@@ -1783,7 +1778,7 @@ namespace Keysight.KtMTrig
 						}
 						else
 						{
-							if (optionValue.ToLower(CultureInfo.CurrentCulture).Contains("model"))
+							if (optionValue.ToLower(CultureInfo.CurrentCulture).Contains("model") && optionValue.Contains("="))
 							{
 								findIdx = optionValue.IndexOf("=", StringComparison.OrdinalIgnoreCase);
 								string optionName1 = optionValue.Substring(0, findIdx).Trim();
@@ -3473,7 +3468,7 @@ namespace Keysight.KtMTrig
 												out reserved, out daisyChainEnabled,
 												out daisyChainDirection, out myTmInstanceLabel);
 											if (nResult != 0
-													&& reserved > 0)
+													|| reserved > 0)
 											{
 												throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_FAILED_PXI9_TRIGGER_MGR_INITIALIZATION, strIviProcedureName));
 											}
@@ -3486,6 +3481,7 @@ namespace Keysight.KtMTrig
 									catch (Exception e)
 									{
 										Console.WriteLine(e.Message);
+										this.System.RedefineClientLabel(useThisClientLabel);
 										throw;
 									}
 								}
@@ -3514,6 +3510,7 @@ namespace Keysight.KtMTrig
 							{
 								FuncWrapper.Pxi9Wrapper_CloseChassis(
 									pPxi9Dll, m_TmSession);
+								gIsChassisOpen = false;
 							}
 							throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_CONNECTION_LOST, strIviProcedureName));
 						}
@@ -3616,6 +3613,10 @@ namespace Keysight.KtMTrig
 				nResult = FuncWrapper.Pxi9Wrapper_ClearAllRoutesAndReservations(pPxi9Dll,m_TmSession);
 				if (nResult != 0)
 				{
+					if (saveClientLabel != string.Empty)
+					{
+						this.System.RedefineClientLabel(saveClientLabel);
+					}
 					throw new KtMTrigException(this.LookupInstrumentError(nResult, strIviProcedureName, false));
 				}
 
@@ -3633,6 +3634,7 @@ namespace Keysight.KtMTrig
 						{
 							FuncWrapper.Pxi9Wrapper_CloseChassis(
 								pPxi9Dll, m_TmSession);
+							gIsChassisOpen = false;
 						}
 						throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_CONNECTION_LOST, strIviProcedureName));
 					}
