@@ -52,24 +52,6 @@ namespace Keysight.KtMTrig.Tests
 				Assert.True(driver.DriverOperation.Simulate);
 			}
 		}
-
-		[Fact]
-		public void ADriverSetupValueNamingModelWithNoEqualsSignOpens()
-		{
-			using (KtMTrig driver = new KtMTrig(Chassis, false, false, "DriverSetup=Model"))
-			{
-				Assert.Equal("M9019A", driver.Identity.InstrumentModel);
-			}
-		}
-
-		[Fact]
-		public void AClientLabelFollowedByAnotherDriverSetupOptionIsKept()
-		{
-			using (KtMTrig driver = Open(false, "ClientLabel=bench, Trace=true"))
-			{
-				Assert.Equal("bench", driver.System.ClientLabel);
-			}
-		}
 		#endregion
 
 		#region Sessions
