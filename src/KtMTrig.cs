@@ -3611,14 +3611,6 @@ namespace Keysight.KtMTrig
 
 				//  Clear All Routes & Reservations
 				nResult = FuncWrapper.Pxi9Wrapper_ClearAllRoutesAndReservations(pPxi9Dll,m_TmSession);
-				if (nResult != 0)
-				{
-					if (saveClientLabel != string.Empty)
-					{
-						this.System.RedefineClientLabel(saveClientLabel);
-					}
-					throw new KtMTrigException(this.LookupInstrumentError(nResult, strIviProcedureName, false));
-				}
 
 				if (saveClientLabel != string.Empty)
 				{
@@ -3638,6 +3630,10 @@ namespace Keysight.KtMTrig
 						}
 						throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_CONNECTION_LOST, strIviProcedureName));
 					}
+				}
+				if (nResult != 0)
+				{
+					throw new KtMTrigException(this.LookupInstrumentError(nResult, strIviProcedureName, false));
 				}
 
 				PollInstrumentErrors();
