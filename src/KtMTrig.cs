@@ -82,7 +82,7 @@ namespace Keysight.KtMTrig
 		//// Arrays
 		internal SegmentState[] gMySegmentPaths;
 		internal bool simulationMode;
-		internal bool isInstrumenModelEmpty = true;
+		internal bool isInstrumentModelEmpty = true;
 		#endregion
 		#region Public Constructors
 		/// <include file='../Odc/Help/odc_doc.xml' path="doc/PublicCtors2/class[@name='KtMTrig'][@version='2.9']/*" />
@@ -108,7 +108,7 @@ namespace Keysight.KtMTrig
 			// remembered in simulationMode. The base class then runs InitializeIO, and
 			// InitializeIO takes its own simulation branch from simulationMode.
 			options = ResetSimulationMode(options);
-			isInstrumenModelEmpty = true;
+			isInstrumentModelEmpty = true;
 
 			ValidateOptionModel(options);
 			Initialize(resourceName, idQuery, reset, options, LockType.AppDomain, string.Empty, 2000, 2000, 5000);
@@ -137,7 +137,7 @@ namespace Keysight.KtMTrig
 			// access key in place of an AppDomain lock.
 			idQuery = false;
 			options = ResetSimulationMode(options);
-			isInstrumenModelEmpty = true;
+			isInstrumentModelEmpty = true;
 			
 			ValidateOptionModel(options);
 			Initialize(resourceName, idQuery, reset, options, lockType, accessKey, 2000, 2000, 5000);
@@ -498,7 +498,7 @@ namespace Keysight.KtMTrig
 					// A Model option given by the caller must match the model reported by the
 					// chassis, or initialization fails. With no Model option, the reported model
 					// is used.
-					if(!this.isInstrumenModelEmpty)
+					if(!this.isInstrumentModelEmpty)
 					{
 						initModel = this.Session.InstrumentModel;
 					}
@@ -1111,13 +1111,13 @@ namespace Keysight.KtMTrig
 		/// It returns the index of the first slot found in no segment, or -1 when all are found.
 		/// </summary>
 		internal int ValidateDestBusSegmentFromSlot(int[] arrDestinationSlots,
-			int pSourceBusSegment, int pDetinationSlotsSize,
+			int pSourceBusSegment, int pDestinationSlotsSize,
 			ref int[] pDestinationBusSegment, ref bool isSourceSlotsExist,
 			ref int maxBusSegmentCount)
 		{
 			int nResult = -1;
 			bool boolNotFound = false;
-			for (int j = 0; j < pDetinationSlotsSize; j++)
+			for (int j = 0; j < pDestinationSlotsSize; j++)
 			{
 				boolNotFound = false;
 				for (int i = 0; i < this.maxBusSegments; i++)
@@ -1239,7 +1239,7 @@ namespace Keysight.KtMTrig
 		/// needed segments and routes them. INSUFFICIENT_TRIGGER_RESOURCES_AVAILABLE is returned
 		/// when no line works.
 		/// </summary>
-		private int SetReservationAndRouteBeweenSlots(int PreferredTriggerLine, int maxBusSegmentCount,
+		private int SetReservationAndRouteBetweenSlots(int PreferredTriggerLine, int maxBusSegmentCount,
 			int[] pBusSegment, bool reservationOnly, int pSourceBusSegment,
 			ref int targetTriggerLine)
 		{
@@ -1745,7 +1745,7 @@ namespace Keysight.KtMTrig
 			return outOptions;
 		}
 		/// <summary>
-		/// Sets isInstrumenModelEmpty to false when a non-empty model is given either as Model=...
+		/// Sets isInstrumentModelEmpty to false when a non-empty model is given either as Model=...
 		/// or nested, as in "DriverSetup=Model=M9019A". The nested value is split at its first '='.
 		/// </summary>
 		internal void ValidateOptionModel(string userInputOptions)
@@ -1772,7 +1772,7 @@ namespace Keysight.KtMTrig
 						{
 							if (optionValue != string.Empty)
 							{
-								this.isInstrumenModelEmpty = false;
+								this.isInstrumentModelEmpty = false;
 								return;
 							}
 						}
@@ -1785,7 +1785,7 @@ namespace Keysight.KtMTrig
 								string optionValue1 = optionValue.Substring(findIdx + 1).Trim();
 								if (optionValue1 != string.Empty)
 								{
-									this.isInstrumenModelEmpty = false;
+									this.isInstrumentModelEmpty = false;
 									return;
 								}
 							}
@@ -1938,7 +1938,7 @@ namespace Keysight.KtMTrig
 				return DefaultImplementation.Inherent.GetGroupCapabilities();
 			}
 		}
-		#endregion IIIDriverIdentity
+		#endregion IIviDriverIdentity
 
 		#region IIviDriverOperation
 
@@ -2171,7 +2171,7 @@ namespace Keysight.KtMTrig
 			}
 		}
 
-		#endregion IIIDriverOperation
+		#endregion IIviDriverOperation
 
 		#region IIviDriverUtility
 		[DriverMethod(SuppressPollInstrumentErrors = true)]
@@ -2400,7 +2400,7 @@ namespace Keysight.KtMTrig
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", countSlot.ToString(),
 							strIviProcedureName, "destinationSlots"));
 					}
-					else  //validate if there is source slot exist in detination slots.
+					else  //validate if there is source slot exist in destination slots.
 					{
 						for (int i = 0; i < countSlot; i++)
 						{
@@ -2516,7 +2516,7 @@ namespace Keysight.KtMTrig
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", "",
 							strIviProcedureName, "destinationSlots"));
 					}
-					int detinationSlotsSize = destinationSlots.Length;
+					int destinationSlotsSize = destinationSlots.Length;
 					// The caller's array is sorted, and possibly reversed, in place.
 					// intDestinationSlots below refers to the same array.
 					Array.Sort(destinationSlots);
@@ -2525,15 +2525,15 @@ namespace Keysight.KtMTrig
 						Array.Reverse(destinationSlots);
 					}
 
-					int[] intDestinationSlots = new int[detinationSlotsSize];
+					int[] intDestinationSlots = new int[destinationSlotsSize];
 					intDestinationSlots = destinationSlots;
-					int[] pDestinationBusSegment = new int[detinationSlotsSize];
+					int[] pDestinationBusSegment = new int[destinationSlotsSize];
 
 					// The count starts at 1 for the first destination segment. The source segment
 					// is added after validation if no destination shares it.
 					int maxBusSegmentCount = 1; int invalidSlotDestNum = -1;
 					invalidSlotDestNum = ValidateDestBusSegmentFromSlot(
-						intDestinationSlots,pSourceBusSegment, detinationSlotsSize,
+						intDestinationSlots,pSourceBusSegment, destinationSlotsSize,
 						ref pDestinationBusSegment,ref boolSourceExist, ref maxBusSegmentCount);
 					if (invalidSlotDestNum != -1)
 					{
@@ -2559,24 +2559,24 @@ namespace Keysight.KtMTrig
 						maxBusSegmentCount++;
 					}
 
-					if (detinationSlotsSize < 1)
+					if (destinationSlotsSize < 1)
 					{
 						pDestinationBusSegment = null;
 						intDestinationSlots = null;
 						throw new KtMTrigException(
-							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", detinationSlotsSize.ToString(),
+							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 							strIviProcedureName, "detinationSlotsSize"));
 					}
 
-					//validate if there is source slot exist in detination slots.
-					for (int j = 0; j < detinationSlotsSize; j++)
+					//validate if there is source slot exist in destination slots.
+					for (int j = 0; j < destinationSlotsSize; j++)
 					{
 						if (intDestinationSlots[j] == sourceSlot)
 						{
 							pDestinationBusSegment = null;
 							intDestinationSlots = null;
 							throw new KtMTrigException(
-								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", detinationSlotsSize.ToString(),
+								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 								strIviProcedureName, "destinationSlots"));
 						}
 					}
@@ -2594,7 +2594,7 @@ namespace Keysight.KtMTrig
 					int busSegmentCount = 0;
 
 					this.GetBusSegmentListFromSrcAndDestSlots(
-						detinationSlotsSize, pSourceBusSegment,
+						destinationSlotsSize, pSourceBusSegment,
 						pDestinationBusSegment, ref pBusSegment, ref busSegmentCount);
 					if (!boolSourceExist)
 					{
@@ -2611,7 +2611,7 @@ namespace Keysight.KtMTrig
 					}
 
 					int targetTriggerLine = -1;
-					nResult = SetReservationAndRouteBeweenSlots(
+					nResult = SetReservationAndRouteBetweenSlots(
 						preferredTriggerLine, maxBusSegmentCount,
 						pBusSegment, reservationOnly, pSourceBusSegment,
 						ref targetTriggerLine);
@@ -2820,7 +2820,7 @@ namespace Keysight.KtMTrig
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", countSlot.ToString(),
 							strIviProcedureName, "destinationSlots"));
 					}
-					else  //validate if there is source slot exist in detination slots.
+					else  //validate if there is source slot exist in destination slots.
 					{
 						for (int j = 0; j < countSlot; j++)
 						{
@@ -2896,22 +2896,22 @@ namespace Keysight.KtMTrig
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", "",
 							strIviProcedureName, "destinationSlots"));
 					}
-					int detinationSlotsSize = destinationSlots.Length;
+					int destinationSlotsSize = destinationSlots.Length;
 					Array.Sort(destinationSlots);
 					if (!sortASC)
 					{
 						Array.Reverse(destinationSlots);
 					}
 
-					int[] intDestinationSlots = new int[detinationSlotsSize];
+					int[] intDestinationSlots = new int[destinationSlotsSize];
 					intDestinationSlots = destinationSlots;
-					int[] pDestinationBusSegment = new int[detinationSlotsSize];
+					int[] pDestinationBusSegment = new int[destinationSlotsSize];
 
 					int maxBusSegmentCount = 1;
 					int invalidSlotDestNum = -1;
 					invalidSlotDestNum = this.ValidateDestBusSegmentFromSlot(
 						intDestinationSlots, pSourceBusSegment,
-						detinationSlotsSize, ref pDestinationBusSegment,
+						destinationSlotsSize, ref pDestinationBusSegment,
 						ref boolSourceExist, ref maxBusSegmentCount);
 					if (invalidSlotDestNum != -1)
 					{
@@ -2937,24 +2937,24 @@ namespace Keysight.KtMTrig
 						maxBusSegmentCount++;
 					}
 
-					if (detinationSlotsSize < 1)
+					if (destinationSlotsSize < 1)
 					{
 						pDestinationBusSegment = null;
 						intDestinationSlots = null;
 						throw new KtMTrigException(
-							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", detinationSlotsSize.ToString(),
+							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 							strIviProcedureName, "destinationSlots"));
 					}
 
-					//validate if there is source slot exist in detination slots.
-					for (int j = 0; j < detinationSlotsSize; j++)
+					//validate if there is source slot exist in destination slots.
+					for (int j = 0; j < destinationSlotsSize; j++)
 					{
 						if (intDestinationSlots[j] == sourceSlot)
 						{
 							pDestinationBusSegment = null;
 							intDestinationSlots = null;
 							throw new KtMTrigException(
-								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", detinationSlotsSize.ToString(),
+								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 								strIviProcedureName, "destinationSlots"));
 						}
 					}
@@ -2972,7 +2972,7 @@ namespace Keysight.KtMTrig
 					int busSegmentCount = 0;
 
 					this.GetBusSegmentListFromSrcAndDestSlots(
-						detinationSlotsSize, pSourceBusSegment, pDestinationBusSegment,
+						destinationSlotsSize, pSourceBusSegment, pDestinationBusSegment,
 						ref pBusSegment, ref busSegmentCount);
 					if (!boolSourceExist)
 					{
@@ -3380,7 +3380,7 @@ namespace Keysight.KtMTrig
 		}
 		#endregion
 
-		#region IKtMTrigSystem
+		#region IKtMTrigSystemAdministration
 
 		[DriverMethod]
 		[NimbusCompilerModified]
