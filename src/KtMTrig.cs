@@ -1071,14 +1071,14 @@ namespace Keysight.KtMTrig
 		internal bool ValidateSrcBusSegmentFromSlot(int SourceSlot,
 			ref bool sortASC, ref int pSourceBusSegment)
 		{
-			bool boolNotFound = false;
+			bool boolFound = false;
 			int i = 0;
 
 			for (i = 0; i < this.maxBusSegments; i++)
 			{
 				if (SourceSlot >= this.pSlots[i][1] && SourceSlot <= this.pSlots[i][2])
 				{
-					boolNotFound = true;
+					boolFound = true;
 					// bus segment as source slot
 					pSourceBusSegment = this.pSlots[i][0];
 
@@ -1092,11 +1092,11 @@ namespace Keysight.KtMTrig
 				}
 				else
 				{
-					if (boolNotFound) break;
+					if (boolFound) break;
 				}
 			}
 
-			if (boolNotFound)
+			if (boolFound)
 			{
 				return true;
 			}
@@ -1116,15 +1116,15 @@ namespace Keysight.KtMTrig
 			ref int maxBusSegmentCount)
 		{
 			int nResult = -1;
-			bool boolNotFound = false;
+			bool boolFound = false;
 			for (int j = 0; j < pDestinationSlotsSize; j++)
 			{
-				boolNotFound = false;
+				boolFound = false;
 				for (int i = 0; i < this.maxBusSegments; i++)
 				{
 					if (arrDestinationSlots[j] >= this.pSlots[i][1] && arrDestinationSlots[j] <= this.pSlots[i][2])
 					{
-						boolNotFound = true;
+						boolFound = true;
 						// bus segment as destination slot
 						pDestinationBusSegment[j] = this.pSlots[i][0];
 
@@ -1169,10 +1169,10 @@ namespace Keysight.KtMTrig
 					}
 					else
 					{
-						if (boolNotFound) break;
+						if (boolFound) break;
 					}
 				}
-				if (!boolNotFound)
+				if (!boolFound)
 				{
 					nResult = j;
 					return nResult;
@@ -1299,14 +1299,14 @@ namespace Keysight.KtMTrig
 					{
 						// Entries marked -1 by the validation are dropped, so only the segments
 						// still needing a reservation go to the native call.
-						int[] pBus1 = new int[iTotalReservation];
+						int[] pBus = new int[iTotalReservation];
 						int[] pTrigger = new int[iTotalReservation];
 						int k = 0;
 						for (int m = 0; m < maxBusSegmentCount; m++)
 						{
 							if (pBusSegmentEx[m] != -1)
 							{
-								pBus1[k] = pBusSegmentEx[m];
+								pBus[k] = pBusSegmentEx[m];
 								pTrigger[k] = pTriggerLine[m];
 								k = k + 1;
 							}
@@ -1314,8 +1314,8 @@ namespace Keysight.KtMTrig
 
 						reservationResult = FuncWrapper.Pxi9Wrapper_SetReservationMultiple(
 							this.pPxi9Dll, this.m_TmSession,
-							iTotalReservation, pBus1, pTrigger, out nResultTemp);
-						pBus1 = null;
+							iTotalReservation, pBus, pTrigger, out nResultTemp);
+						pBus = null;
 						pTrigger = null;
 					}
 					// A failure index of -1 means every reservation in the batch succeeded.
@@ -1366,7 +1366,7 @@ namespace Keysight.KtMTrig
 			ref int[] pTriggerLine, ref int[] pBusSegmentEx)
 		{
 			int iCount, nGStatus;
-			bool boolNotFound;
+			bool boolFound;
 			bool nResult = true;
 			int pType = -1, pDestBus = -1;
 			string pSource = string.Empty, pDestSource = string.Empty;
@@ -1384,7 +1384,7 @@ namespace Keysight.KtMTrig
 					out pType, out pDestBus, out iLastBus, out pSource);
 				if (nGStatus == 0)
 				{
-					boolNotFound = false;
+					boolFound = false;
 					if (pType == 0)
 					{
 						// A free line has no destination or last source, so the destination and
@@ -1396,7 +1396,7 @@ namespace Keysight.KtMTrig
 					else
 					{
 						pLastSource = pSource;
-						// boolNotFound becomes true when the line's destination bus is one of the
+						// boolFound becomes true when the line's destination bus is one of the
 						// segments in this route.
 						if (pDestBus > 0 && pDestBus <= maxBusSegments)
 						{
@@ -1404,7 +1404,7 @@ namespace Keysight.KtMTrig
 							{
 								if (pDestBus == pBusSegment[k])
 								{
-									boolNotFound = true;
+									boolFound = true;
 									break;
 								}
 							}
@@ -1439,7 +1439,7 @@ namespace Keysight.KtMTrig
 									&& pBusSegment[j] != pSourceBusSegment
 									&& pDestBus == pBusSegment[j])
 								|| (reservationOnly && pType != 0)
-								|| (boolNotFound
+								|| (boolFound
 									|| (pLastSource != gCurrentClientLabel
 										&& pLastSource != string.Empty)))
 						{
@@ -1782,8 +1782,8 @@ namespace Keysight.KtMTrig
 							{
 								findIdx = optionValue.IndexOf("=", StringComparison.OrdinalIgnoreCase);
 								string optionName1 = optionValue.Substring(0, findIdx).Trim();
-								string optionValue1 = optionValue.Substring(findIdx + 1).Trim();
-								if (optionValue1 != string.Empty)
+								string modelValue = optionValue.Substring(findIdx + 1).Trim();
+								if (modelValue != string.Empty)
 								{
 									this.isInstrumentModelEmpty = false;
 									return;
@@ -2422,19 +2422,19 @@ namespace Keysight.KtMTrig
 					}
 
 					int targetTriggerLine = preferredTriggerLine;
-					int i1;
-					i1 = -1;
+					int lineIndex;
+					lineIndex = -1;
 					// The simulated search mirrors the hardware one: preferred line first, then
 					// the others. Failing on the last index throws
 					// INSUFFICIENT_TRIGGER_RESOURCES_AVAILABLE.
-					for (; i1 <= this.maxTriggerLine; i1++)
+					for (; lineIndex <= this.maxTriggerLine; lineIndex++)
 					{
-						if (i1 > -1)
+						if (lineIndex > -1)
 						{
-							targetTriggerLine = i1;
+							targetTriggerLine = lineIndex;
 							if (targetTriggerLine == preferredTriggerLine)
 							{
-								if (i1 != this.maxTriggerLine)
+								if (lineIndex != this.maxTriggerLine)
 									continue;
 								else
 								{
@@ -2452,7 +2452,7 @@ namespace Keysight.KtMTrig
 						}
 						else
 						{
-							if (i1 == this.maxTriggerLine)
+							if (lineIndex == this.maxTriggerLine)
 							{
 								assignedTriggerLine = -1;
 								throw new KtMTrigException(this.LookupIviError(KtMTrig_ERROR_INSUFFICIENT_TRIGGER_RESOURCES_AVAILABLE, strIviProcedureName));
@@ -3410,8 +3410,8 @@ namespace Keysight.KtMTrig
 
 				int lineNumber = -1;
 				int reserved = 0;
-				int daisyChainEnabled = -1;
-				int daisyChainDirection = -1;
+				int destBus = -1;
+				int lastBus = -1;
 				string myTmInstanceLabel = string.Empty;
 				string savedClientLabel = string.Empty;
 				if (!gIsChassisOpen)
@@ -3439,8 +3439,8 @@ namespace Keysight.KtMTrig
 								pPxi9Dll,
 								m_TmSession, busSegment,
 								lineNumber, out reserved,
-								out daisyChainEnabled,
-								out daisyChainDirection,
+								out destBus,
+								out lastBus,
 								out myTmInstanceLabel);
 							if (nResult == 0)
 							{
@@ -3465,8 +3465,8 @@ namespace Keysight.KtMTrig
 											nResult = FuncWrapper.Pxi9Wrapper_GetLineInformation(
 												this.pPxi9Dll, this.m_TmSession,
 												busSegment, lineNumber,
-												out reserved, out daisyChainEnabled,
-												out daisyChainDirection, out myTmInstanceLabel);
+												out reserved, out destBus,
+												out lastBus, out myTmInstanceLabel);
 											if (nResult != 0
 													|| reserved > 0)
 											{
