@@ -253,8 +253,6 @@ namespace Keysight.KtMTrig
 						string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "ResourceDescriptor is empty",
 						sInString, strIviProcedureName, "DriverSetup: ResourceName"));
 				}
-				// pass the VISA resource description to IVI Trig Driver
-				string sVisaResourceDescription = sInString;
 				int nResult = 0;
 
 				///////////////////////////////////////////////////
@@ -277,7 +275,7 @@ namespace Keysight.KtMTrig
 				// PXI?::BACKPLANE::INSTR where ? is replaced with the chassis number
 				// not the subsystem number.  For InitWithOptions() you can use any number.
 				short pChassisNumber = 0;
-				nResult = FuncWrapper.ChassisVisaResourceUtility_ExtractChassisNumberFromVisaBackplaneRsrc(clsChassisVisaResourceUtility, sVisaResourceDescription, ref pChassisNumber);
+				nResult = FuncWrapper.ChassisVisaResourceUtility_ExtractChassisNumberFromVisaBackplaneRsrc(clsChassisVisaResourceUtility, sInString, ref pChassisNumber);
 				// A return of 0 yields the chassis number; 1 is reported as a utility failure; any
 				// other value means the resource is not a BACKPLANE address.
 				if (nResult == 0)
@@ -727,8 +725,6 @@ namespace Keysight.KtMTrig
 		internal void KtMTrig_resetClientSimulationParameters()
 		{
 			int lineNumber;
-			int labelLength;
-			labelLength = this.gCurrentClientLabel.Length;
 			for (lineNumber = 0; lineNumber < this.PXISPEC_TRIGGER_LINE_COUNT; lineNumber++)
 			{
 				if (this.gMySegmentPaths[lineNumber].reserved &&
@@ -979,8 +975,6 @@ namespace Keysight.KtMTrig
 		/// </summary>
 		internal int GetTrigDllError(int errorCode, ref string buff)
 		{
-			int GStatus;
-
 			if (buff == null) return KtMTrig_ERROR_NULL_BUFFER;
 			switch (errorCode)
 			{
@@ -1058,9 +1052,7 @@ namespace Keysight.KtMTrig
 							errorCode, errorCode.ToString("X8"));
 					break;
 			}
-			GStatus = 0;
-
-			return GStatus;
+			return 0;
 
 		}
 
@@ -1781,7 +1773,6 @@ namespace Keysight.KtMTrig
 							if (optionValue.ToLower(CultureInfo.CurrentCulture).Contains("model") && optionValue.Contains("="))
 							{
 								findIdx = optionValue.IndexOf("=", StringComparison.OrdinalIgnoreCase);
-								string optionName1 = optionValue.Substring(0, findIdx).Trim();
 								string modelValue = optionValue.Substring(findIdx + 1).Trim();
 								if (modelValue != string.Empty)
 								{
@@ -2347,11 +2338,8 @@ namespace Keysight.KtMTrig
 				}
 
 				int assignedTriggerLine = -1;
-				int nResult;
+				int nResult = 0;
 				string strIviProcedureName = "SetTriggerPathBetweenSlots";
-
-				nResult = 0;
-				assignedTriggerLine = -1;
 
 				if (!this.gIsPxiChassis)
 				{
@@ -2422,8 +2410,7 @@ namespace Keysight.KtMTrig
 					}
 
 					int targetTriggerLine = preferredTriggerLine;
-					int lineIndex;
-					lineIndex = -1;
+					int lineIndex = -1;
 					// The simulated search mirrors the hardware one: preferred line first, then
 					// the others. Failing on the last index throws
 					// INSUFFICIENT_TRIGGER_RESOURCES_AVAILABLE.
@@ -2518,30 +2505,26 @@ namespace Keysight.KtMTrig
 					}
 					int destinationSlotsSize = destinationSlots.Length;
 					// The caller's array is sorted, and possibly reversed, in place.
-					// intDestinationSlots below refers to the same array.
 					Array.Sort(destinationSlots);
 					if (!sortASC)
 					{
 						Array.Reverse(destinationSlots);
 					}
 
-					int[] intDestinationSlots = new int[destinationSlotsSize];
-					intDestinationSlots = destinationSlots;
 					int[] pDestinationBusSegment = new int[destinationSlotsSize];
 
 					// The count starts at 1 for the first destination segment. The source segment
 					// is added after validation if no destination shares it.
 					int maxBusSegmentCount = 1; int invalidSlotDestNum = -1;
 					invalidSlotDestNum = ValidateDestBusSegmentFromSlot(
-						intDestinationSlots,pSourceBusSegment, destinationSlotsSize,
+						destinationSlots,pSourceBusSegment, destinationSlotsSize,
 						ref pDestinationBusSegment,ref boolSourceExist, ref maxBusSegmentCount);
 					if (invalidSlotDestNum != -1)
 					{
-						if (intDestinationSlots[invalidSlotDestNum] > this.pSlots[this.maxBusSegments - 1][2])
+						if (destinationSlots[invalidSlotDestNum] > this.pSlots[this.maxBusSegments - 1][2])
 						{
 							//Parameter is greater than maxBusSegment and invalid
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_NOT_THAT_MANY_SLOTS, strIviProcedureName));
 						}
 						else
@@ -2549,7 +2532,7 @@ namespace Keysight.KtMTrig
 							//Parameter is less than minBusSegment and invalid
 							pDestinationBusSegment = null;
 							throw new KtMTrigException(
-								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", intDestinationSlots[invalidSlotDestNum].ToString(),
+								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlots[invalidSlotDestNum].ToString(),
 								strIviProcedureName, "destinationSlots"));
 						}
 					}
@@ -2562,7 +2545,6 @@ namespace Keysight.KtMTrig
 					if (destinationSlotsSize < 1)
 					{
 						pDestinationBusSegment = null;
-						intDestinationSlots = null;
 						throw new KtMTrigException(
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 							strIviProcedureName, "detinationSlotsSize"));
@@ -2571,10 +2553,9 @@ namespace Keysight.KtMTrig
 					//validate if there is source slot exist in destination slots.
 					for (int j = 0; j < destinationSlotsSize; j++)
 					{
-						if (intDestinationSlots[j] == sourceSlot)
+						if (destinationSlots[j] == sourceSlot)
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							throw new KtMTrigException(
 								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 								strIviProcedureName, "destinationSlots"));
@@ -2584,7 +2565,6 @@ namespace Keysight.KtMTrig
 					if (preferredTriggerLine < this.minTriggerLine || preferredTriggerLine > this.maxTriggerLine)
 					{
 						pDestinationBusSegment = null;
-						intDestinationSlots = null;
 						throw new KtMTrigException(
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", preferredTriggerLine.ToString(),
 							strIviProcedureName, "preferredTriggerLine"));
@@ -2622,17 +2602,15 @@ namespace Keysight.KtMTrig
 					else
 					{
 						pDestinationBusSegment = null;
-						intDestinationSlots = null;
 						pBusSegment = null;
 						throw new KtMTrigException(this.LookupIviError(KtMTrig_ERROR_INSUFFICIENT_TRIGGER_RESOURCES_AVAILABLE, strIviProcedureName));
 					}
 
 					pDestinationBusSegment = null;
-					intDestinationSlots = null;
 					pBusSegment = null;
 				}
 				// assignedTriggerLine is -1 only on paths that have already thrown.
-				int nRet = assignedTriggerLine; PollInstrumentErrors(); return nRet;
+				PollInstrumentErrors(); return assignedTriggerLine;
 			}
 		}
 
@@ -2903,23 +2881,20 @@ namespace Keysight.KtMTrig
 						Array.Reverse(destinationSlots);
 					}
 
-					int[] intDestinationSlots = new int[destinationSlotsSize];
-					intDestinationSlots = destinationSlots;
 					int[] pDestinationBusSegment = new int[destinationSlotsSize];
 
 					int maxBusSegmentCount = 1;
 					int invalidSlotDestNum = -1;
 					invalidSlotDestNum = this.ValidateDestBusSegmentFromSlot(
-						intDestinationSlots, pSourceBusSegment,
+						destinationSlots, pSourceBusSegment,
 						destinationSlotsSize, ref pDestinationBusSegment,
 						ref boolSourceExist, ref maxBusSegmentCount);
 					if (invalidSlotDestNum != -1)
 					{
-						if (intDestinationSlots[invalidSlotDestNum] > this.pSlots[this.maxBusSegments - 1][2])
+						if (destinationSlots[invalidSlotDestNum] > this.pSlots[this.maxBusSegments - 1][2])
 						{
 							//Parameter is greater than maxBusSegment and invalid
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_NOT_THAT_MANY_SLOTS, strIviProcedureName));
 						}
 						else
@@ -2927,7 +2902,7 @@ namespace Keysight.KtMTrig
 							//Parameter is less than minBusSegment and invalid
 							pDestinationBusSegment = null;
 							throw new KtMTrigException(
-								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", intDestinationSlots[invalidSlotDestNum].ToString(),
+								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlots[invalidSlotDestNum].ToString(),
 								strIviProcedureName, "destinationSlots"));
 						}
 					}
@@ -2940,7 +2915,6 @@ namespace Keysight.KtMTrig
 					if (destinationSlotsSize < 1)
 					{
 						pDestinationBusSegment = null;
-						intDestinationSlots = null;
 						throw new KtMTrigException(
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 							strIviProcedureName, "destinationSlots"));
@@ -2949,10 +2923,9 @@ namespace Keysight.KtMTrig
 					//validate if there is source slot exist in destination slots.
 					for (int j = 0; j < destinationSlotsSize; j++)
 					{
-						if (intDestinationSlots[j] == sourceSlot)
+						if (destinationSlots[j] == sourceSlot)
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							throw new KtMTrigException(
 								string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", destinationSlotsSize.ToString(),
 								strIviProcedureName, "destinationSlots"));
@@ -2962,7 +2935,6 @@ namespace Keysight.KtMTrig
 					if (triggerLine < this.minTriggerLine || triggerLine > this.maxTriggerLine)
 					{
 						pDestinationBusSegment = null;
-						intDestinationSlots = null;
 						throw new KtMTrigException(
 							string.Format(CultureInfo.CurrentCulture, ERROR_INVALID_VALUE, "", triggerLine.ToString(),
 							strIviProcedureName, "triggerLine"));
@@ -2979,7 +2951,7 @@ namespace Keysight.KtMTrig
 						pBusSegment[busSegmentCount] = pSourceBusSegment;
 					}
 					int type = -1, destBus = -1, lastBus = -1;
-					string sTemp = string.Empty, lastSource = string.Empty, source = string.Empty;
+					string lastSource = string.Empty, source = string.Empty;
 
 					for (int j = 0; j < maxBusSegmentCount; j++)
 					{
@@ -2988,8 +2960,7 @@ namespace Keysight.KtMTrig
 						// PATH_DOES_NOT_EXIST is thrown.
 						FuncWrapper.Pxi9Wrapper_GetLineInformation(
 							this.pPxi9Dll, this.m_TmSession, pBusSegment[j],
-							triggerLine, out type, out destBus, out lastBus, out sTemp);
-						lastSource = sTemp;
+							triggerLine, out type, out destBus, out lastBus, out lastSource);
 						if (type == 0
 							|| (pBusSegment[j] == pSourceBusSegment
 									&& type == 0)
@@ -3007,7 +2978,6 @@ namespace Keysight.KtMTrig
 								&& type == 2))
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							pBusSegment = null;
 							throw new KtMTrigException(this.LookupIviError(KTMTrig_ERROR_TRIGGER_PATH_DOES_NOT_EXIST, strIviProcedureName));
 						}
@@ -3020,7 +2990,6 @@ namespace Keysight.KtMTrig
 							if (source != lastSource)
 							{
 								pDestinationBusSegment = null;
-								intDestinationSlots = null;
 								pBusSegment = null;
 								throw new KtMTrigException(this.LookupIviError(KTMTrig_ERROR_TRIGGER_PATH_DOES_NOT_EXIST, strIviProcedureName));
 							}
@@ -3038,14 +3007,12 @@ namespace Keysight.KtMTrig
 						if (nResult == KTMTrig_ERROR_TRIGGER_PATH_OPERATION_PARTIAL_FAILURE)
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							pBusSegment = null;
 							throw new KtMTrigException(this.LookupIviError(KTMTrig_ERROR_TRIGGER_PATH_OPERATION_PARTIAL_FAILURE, strIviProcedureName));
 						}
 						else
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							pBusSegment = null;
 							throw new KtMTrigException(this.LookupInstrumentError(nResult, strIviProcedureName, false));
 						}
@@ -3060,14 +3027,12 @@ namespace Keysight.KtMTrig
 						if (nResult == KTMTrig_ERROR_TRIGGER_PATH_OPERATION_PARTIAL_FAILURE)
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							pBusSegment = null;
 							throw new KtMTrigException(this.LookupIviError(KTMTrig_ERROR_TRIGGER_PATH_OPERATION_PARTIAL_FAILURE, strIviProcedureName));
 						}
 						else
 						{
 							pDestinationBusSegment = null;
-							intDestinationSlots = null;
 							pBusSegment = null;
 							throw new KtMTrigException(this.LookupInstrumentError(nResult, strIviProcedureName, false));
 						}
@@ -3105,9 +3070,8 @@ namespace Keysight.KtMTrig
 				using (AcquireLock())
 				{
 					CheckDisposed();
-					string sValue = this.gCurrentClientLabel;
 					PollInstrumentErrors();
-					return sValue;
+					return this.gCurrentClientLabel;
 				}
 			}
 		}
@@ -3180,7 +3144,7 @@ namespace Keysight.KtMTrig
 					}
 				}
 
-				int nRet = nResult; PollInstrumentErrors(); return nRet;
+				PollInstrumentErrors(); return nResult;
 			}
 		}
 
@@ -3222,7 +3186,7 @@ namespace Keysight.KtMTrig
 					}
 				}
 
-				int nRet = nResult; PollInstrumentErrors(); return nRet;
+				PollInstrumentErrors(); return nResult;
 			}
 		}
 
@@ -3260,7 +3224,7 @@ namespace Keysight.KtMTrig
 						strOut = string.Empty;
 					}
 
-					string strRetIsim = strOut; PollInstrumentErrors(); return strRetIsim;
+					PollInstrumentErrors(); return strOut;
 				}
 				int nResult = 0, pType = 0, iDestBus = -1, iLastBus = -1;
 				string sLastSource = string.Empty;
@@ -3286,7 +3250,7 @@ namespace Keysight.KtMTrig
 					strOut = sLastSource;
 				}
 
-				string strRet = strOut; PollInstrumentErrors(); return strRet;
+				PollInstrumentErrors(); return strOut;
 			}
 		}
 
@@ -3340,13 +3304,11 @@ namespace Keysight.KtMTrig
 						string.Format(CultureInfo.CurrentCulture, ERROR_NOT_INITIALIZED, ""));
 				}
 
-				string pClientLabel = string.Empty;
-				pClientLabel = clientLabel;
 				int newTmSession = -1;
 				int rtnStatus = 0;
 				// The new session opens before the old one closes. A failed open leaves the old
 				// session and label untouched.
-				rtnStatus = FuncWrapper.Pxi9Wrapper_OpenChassis(pPxi9Dll, gChassisNumber, pClientLabel, ref newTmSession);
+				rtnStatus = FuncWrapper.Pxi9Wrapper_OpenChassis(pPxi9Dll, gChassisNumber, clientLabel, ref newTmSession);
 				if (rtnStatus != 0)
 				{
 					throw new KtMTrigException(this.LookupIviError(KTMTRIG_ERROR_FAILED_PXI9_TRIGGER_MGR_INITIALIZATION, strIviProcedureName));
@@ -3356,7 +3318,7 @@ namespace Keysight.KtMTrig
 				{
 					FuncWrapper.Pxi9Wrapper_CloseChassis(pPxi9Dll,m_TmSession);
 					this.m_TmSession = newTmSession;
-					this.gCurrentClientLabel = pClientLabel;
+					this.gCurrentClientLabel = clientLabel;
 				}
 
 				PollInstrumentErrors();
@@ -3413,7 +3375,6 @@ namespace Keysight.KtMTrig
 				int destBus = -1;
 				int lastBus = -1;
 				string myTmInstanceLabel = string.Empty;
-				string savedClientLabel = string.Empty;
 				if (!gIsChassisOpen)
 				{
 					throw new KtMTrigException(
@@ -3495,13 +3456,12 @@ namespace Keysight.KtMTrig
 
 					if (useThisClientLabel != string.Empty)
 					{
-						savedClientLabel = useThisClientLabel;
 						try
 						{
 							// If restoring the caller's label fails, the session is closed and
 							// CONNECTION_LOST is thrown, leaving the driver without a usable
 							// session.
-							this.System.RedefineClientLabel(savedClientLabel);
+							this.System.RedefineClientLabel(useThisClientLabel);
 						}
 						catch (Exception e)
 						{
@@ -3614,10 +3574,9 @@ namespace Keysight.KtMTrig
 
 				if (saveClientLabel != string.Empty)
 				{
-					string myClientLabel = saveClientLabel;
 					try
 					{
-						this.System.RedefineClientLabel(myClientLabel);
+						this.System.RedefineClientLabel(saveClientLabel);
 					}
 					catch (Exception e)
 					{
@@ -3902,14 +3861,13 @@ namespace Keysight.KtMTrig
 					return;
 				}
 
-				int iTotalRes = iArrBusSegSize;
 				if (!gIsChassisOpen)
 				{
 					throw new KtMTrigException(string.Format(CultureInfo.CurrentCulture, ERROR_NOT_INITIALIZED, ""));
 				}
 
 				nResult = FuncWrapper.Pxi9Wrapper_SetReservationMultiple(
-					pPxi9Dll, m_TmSession, iTotalRes,
+					pPxi9Dll, m_TmSession, iArrBusSegSize,
 					busSegments, triggerLines, out indexOfFailure);
 				if (nResult != 0)
 				{
