@@ -1577,7 +1577,7 @@ namespace Keysight.KtMTrig
 						}
 						for (int i = 0; i < iReservation; i++)
 						{
-							clearStatus = FuncWrapper.Pxi9Wrapper_SetReservation(this.pPxi9Dll, m_TmSession, pBusSegmentEx[i], targetTriggerLine, 0);
+							clearStatus = FuncWrapper.Pxi9Wrapper_SetReservation(this.pPxi9Dll, m_TmSession, pBusSegmentEx[i], targetTriggerLine, FuncWrapper.DiscoveredChassisDataFromIniFile_GetPXI9SetReservationClear());
 							if (clearStatus != 0)
 							{
 								isErrorOccur = true;
@@ -3356,9 +3356,7 @@ namespace Keysight.KtMTrig
 
 				if (this.Session.InitOptions.SimulationEnabled)
 				{
-					// The simulation always scans lines 0..7, so gMySegmentPaths must hold at
-					// least eight entries.
-					for (int i = 0; i <= 7; i++)
+					for (int i = 0; i <= this.maxTriggerLine; i++)
 					{
 						if (gMySegmentPaths[i].reserved)
 						{
@@ -3532,7 +3530,7 @@ namespace Keysight.KtMTrig
 
 				if (this.Session.InitOptions.SimulationEnabled)
 				{
-					for (int i = 0; i <= 7; i++)
+					for (int i = 0; i <= this.maxTriggerLine; i++)
 					{
 						if (this.gMySegmentPaths[i].reserved && (this.gMySegmentPaths[i].clientLabel == clientLabel))
 						{
@@ -3614,7 +3612,7 @@ namespace Keysight.KtMTrig
 
 				if (this.Session.InitOptions.SimulationEnabled)
 				{
-					for (int i = 0; i <= 7; i++)
+					for (int i = 0; i <= this.maxTriggerLine; i++)
 					{
 						this.ClearTriggerLine(i);
 					}
